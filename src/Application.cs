@@ -5,10 +5,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
   using System.Reflection;
   using System.Collections.Generic;
   using Vector.CANalyzer.Database;
-  using Vector.CANalyzer.BasicTypes.Diagnostics;
   using Vector.CANalyzer.DatabaseUtils;
-  using Vector.CANalyzer.TechnicalConsole;
-  using Vector.CANalyzer.BasicTypes;
   using Vector.CANoe.SystemVariables;
 
 

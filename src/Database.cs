@@ -2,12 +2,9 @@ namespace Vector.CANoe.NodeLayer.Configuration
 {
   using System;
   using System.Collections.Generic;
-  using Vector.CANalyzer.BasicTypes.Diagnostics;
   using Vector.CANalyzer.Database;
   using Vector.CANalyzer.DatabaseUtils;
-  using Vector.CANoe.NodeLayer.Configuration.Diagnostic;
   using Vector.COMdbLib;
-  using omdbProto = Vector.CANoe.NodeLayer.Configuration.Diagnostic.Protocol;
   using omdbNetwork = Vector.COMdbLib.INetwork;
 
   public class Database : IDisposable

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Vector.CANalyzer;
-using Vector.CANalyzer.SystemVariables2;
 using Vector.CANoe.NodeLayer.Configuration.Parameter;
 using Vector.COMdbLib;
 
@@ -212,7 +211,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         NodeLayer oNodeLayer,
         string oName,
         ApplicationChannel oApplicationChannel)
-      : base(oName)
+      : base(oName, null)
     {
       Util.ThrowArgumentNullExceptionIfNull(oNodeLayer, "oNodeLayer");
       // The node collection must exist before the network joins the node layer, because

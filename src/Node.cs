@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Vector.CANalyzer.SystemVariables2;
 using Vector.CANoe.NodeLayer.Configuration.Parameter;
 using Vector.COMdbLib;
 
@@ -307,7 +306,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         string oName,
         string oDBName,
         string oTitle)
-      : base(oName)
+      : base(oName, null)
     {
       Util.ThrowArgumentNullExceptionIfNull(oNetwork, "oNetwork");
       Util.ThrowArgumentNullExceptionIfNull(oDBName, "oDBName");

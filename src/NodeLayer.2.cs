@@ -175,7 +175,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         /// Re-raises the application's event with this layer as sender and passes on the database's
         /// Databases collection.
         /// </summary>
-        private void RaiseDatabaseChanged(Application oApplication, Vector.CANalyzer.DatabaseUtils.Database oDatabase)
+        private void RaiseDatabaseChanged(Application oApplication, Database oDatabase)
         {
             // Copying the delegate to a local first means a handler removed on another thread
             // between the check and the call cannot cause a null invocation.
@@ -406,7 +406,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
                 do
                 {
                     oOldHandler = mNodeAttached;
-                    oThatChangedHandler = (NodeAttachedDetachedHandler)Delegate.Combine(oOldHandler, value);
+                    oThatChangedHandler = (NodeAttachedDetachedHandler)System.Delegate.Combine(oOldHandler, value);
                 } while (System.Threading.Interlocked.CompareExchange<NodeAttachedDetachedHandler>(
                     ref mNodeAttached, oThatChangedHandler, oOldHandler)
                     != oOldHandler);
@@ -419,7 +419,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
                 do
                 {
                     oOldHandler = mNodeAttached;
-                    oThatChangedHandler = (NodeAttachedDetachedHandler)Delegate.Remove(oOldHandler, value);
+                    oThatChangedHandler = (NodeAttachedDetachedHandler)System.Delegate.Remove(oOldHandler, value);
                 } while (System.Threading.Interlocked.CompareExchange<NodeAttachedDetachedHandler>(
                     ref mNodeAttached, oThatChangedHandler, oOldHandler)
                     != oOldHandler);

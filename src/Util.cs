@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 
-using Vector.CANalyzer.BasicTypes;
 using Vector.CANalyzer.DatabaseUtils;
 
 namespace Vector.CANoe.NodeLayer.Configuration
