@@ -78,6 +78,10 @@ namespace Vector.CANoe.NodeLayer.Configuration
         /// </summary>
         protected override void AfterRemoveItemAndRaiseDetached(Node oNode)
         {
+            // The handler is removed before the legacy cleanup, while the network is still in its
+            // node layer, mirroring the subscription made on insert so a removed node no longer
+            // clears DBNode through this collection.
+            oNode.DatabaseChanged -= Node_DatabaseChanged;
             if (this.Count == 0)
             {
                 NodeLayer oNodeLayer = this.ParentNetwork.ParentNodeLayer;
@@ -86,9 +90,6 @@ namespace Vector.CANoe.NodeLayer.Configuration
                     oNodeLayer.mNetworks.Remove(this.ParentNetwork);
                 }
             }
-            // The handler is removed after the legacy cleanup, mirroring the subscription made on
-            // insert so a removed node no longer clears DBNode through this collection.
-            oNode.DatabaseChanged -= Node_DatabaseChanged;
             base.AfterRemoveItemAndRaiseDetached(oNode);
         }
     }
