@@ -63,7 +63,7 @@ namespace ExampleHost
                 }
                 else if (oWords[0] == "node" && oWords.Length >= 4)
                 {
-                    oNodeLayer.mNetworks[oWords[1]].AddNewNode(oWords[2], oWords[3], oWords.Length == 5 ? oWords[4] : null);
+                    oNodeLayer.Networks[oWords[1]].AddNewNode(oWords[2], oWords[3], oWords.Length == 5 ? oWords[4] : null);
                 }
                 else if (oWords[0] == "value" && oWords.Length == 5 && (oParameter = MakeParameter(oWords[2], oWords[3], oWords[4])) != null)
                 {

@@ -93,7 +93,7 @@ namespace Vector.COMdbLib
     /// One .dbc file loaded on an application channel. It is a database and its one network,
     /// named after the file without its extension.
     /// </summary>
-    public class DbcDatabase : IDatabase, IDBNetwork
+    internal class DbcDatabase : IDatabase, IDBNetwork
     {
         public readonly string Name;
         public readonly ApplicationChannel ApplicationChannel;

@@ -27,7 +27,7 @@ namespace Vector.CANalyzer.Database
     {
         public event Action DatabaseChanged;
 
-        public readonly List<DbcDatabase> Databases = new List<DbcDatabase>();
+        internal readonly List<DbcDatabase> Databases = new List<DbcDatabase>();
 
         public readonly List<DBLibManager> DBLibManagers = new List<DBLibManager>();
 
