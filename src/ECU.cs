@@ -253,7 +253,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
           // inserted, so the collection is left unchanged.
           if(oExistingECU.Nodes.Contains(oNode))
           {
-            throw new ArgumentException("ECU node " + oNode.Name + " is already attached to ECU " + oECU.Name, "oECU");
+            throw new ArgumentException("ECU node " + oNode.Name + " is already attached to ECU " + oExistingECU.Name, "oECU");
           }
         }
       }

@@ -436,9 +436,10 @@ namespace Vector.CANoe.NodeLayer.Configuration
           if (!(oTraverser.BeforeSubmerge(oParameterHolder) == false))
           {
             ++oTraverser.Depth;
-            // The child's own traversal resets Index to 0, so the sibling position is saved here
-            // and restored after the descent.
+            // The child's own traversal counts its siblings from 0, so the sibling position is saved
+            // here, Index is set to 0 for the descent and the position is restored after it.
             ushort ui16StoredIndex = oTraverser.Index;
+            oTraverser.Index = 0;
             oParameterHolder.Traverse(oTraverser);
             --oTraverser.Depth;
             oTraverser.Index = ui16StoredIndex;

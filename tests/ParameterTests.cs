@@ -38,14 +38,15 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
         }
 
         /// <summary>
-        /// A layer with network N, node D (group G with P1), N's own P2, the layer's group LG
-        /// (P3) and its own P4 and P5.
+        /// A layer with network N, nodes D (group G with P1) and E (group H with P6), N's own P2,
+        /// the layer's group LG (P3) and its own P4 and P5.
         /// </summary>
         private static NodeLayer MakeTree()
         {
             NodeLayer oNodeLayer = new Host().LoadLayer();
             Network oNetwork = oNodeLayer.AddNewNetwork("N", new ApplicationChannel(1, 1));
             oNetwork.AddNewNode("D", "DB::D").AddNewGroup("G", new IntegerParameter("P1", 1));
+            oNetwork.AddNewNode("E", "DB::E").AddNewGroup("H", new IntegerParameter("P6", 6));
             oNetwork.Parameters.Add(new IntegerParameter("P2", 2));
             oNodeLayer.AddNewGroup("LG", new IntegerParameter("P3", 3));
             oNodeLayer.Parameters.Add(new IntegerParameter("P4", 4));
@@ -115,16 +116,16 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
                 return true;
             });
 
-            Assert.Equal(new string[] { "P1", "P2", "P3", "P4", "P5" }, oNodeLayer.AllParameters.Select(oParameter => oParameter.Name));
-            Assert.Equal(new string[] { "G", "LG" }, oNodeLayer.AllParameterGroups.Select(oGroup => oGroup.Name));
-            Assert.Equal(new string[] { "<N00", "<D10", "<G20", "P130", ">G20", ">D10", "P210", ">N00", "<LG00", "P310", ">LG00", "P400", "P501" }, oVisits);
+            Assert.Equal(new string[] { "P1", "P6", "P2", "P3", "P4", "P5" }, oNodeLayer.AllParameters.Select(oParameter => oParameter.Name));
+            Assert.Equal(new string[] { "G", "H", "LG" }, oNodeLayer.AllParameterGroups.Select(oGroup => oGroup.Name));
+            Assert.Equal(new string[] { "<N00", "<D10", "<G20", "P130", ">G20", ">D10", "<E11", "<H20", "P630", ">H20", ">E11", "P210", ">N00", "<LG00", "P310", ">LG00", "P400", "P501" }, oVisits);
         }
 
         [Theory]
-        [InlineData("D", new string[] { "<N00", "<D10", "P210", ">N00", "<LG00", "P310", ">LG00", "P400", "P501" })]
+        [InlineData("D", new string[] { "<N00", "<D10", "<E10", "<H20", "P630", ">H20", ">E10", "P210", ">N00", "<LG00", "P310", ">LG00", "P400", "P501" })]
         [InlineData("N", new string[] { "<N00", "<LG00", "P310", ">LG00", "P400", "P501" })]
-        [InlineData("LG", new string[] { "<N00", "<D10", "<G20", "P130", ">G20", ">D10", "P210", ">N00", "<LG00", "P400", "P501" })]
-        [InlineData("P4", new string[] { "<N00", "<D10", "<G20", "P130", ">G20", ">D10", "P210", ">N00", "<LG00", "P310", ">LG00", "P400" })]
+        [InlineData("LG", new string[] { "<N00", "<D10", "<G20", "P130", ">G20", ">D10", "<E11", "<H20", "P630", ">H20", ">E11", "P210", ">N00", "<LG00", "P400", "P501" })]
+        [InlineData("P4", new string[] { "<N00", "<D10", "<G20", "P130", ">G20", ">D10", "<E11", "<H20", "P630", ">H20", ">E11", "P210", ">N00", "<LG00", "P310", ">LG00", "P400" })]
         public void TraversalStopsWhereTheVisitorSaysFalse(string oStopAt, string[] oVisits)
         {
             Recorder oRecorder = new Recorder { StopAt = oStopAt };

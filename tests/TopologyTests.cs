@@ -114,7 +114,9 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
             Node oNode = oNodeLayer.AddNewNetwork("Body", new ApplicationChannel(1, 1)).AddNewNode("Door", "Body::Door");
             oNodeLayer.ECUs.Add(new ECU("Gateway", oNode));
 
-            Assert.Throws<ArgumentException>(() => oNodeLayer.ECUs.Add(new ECU("Other", oNode)));
+            ArgumentException oException = Assert.Throws<ArgumentException>(() => oNodeLayer.ECUs.Add(new ECU("Other", oNode)));
+
+            Assert.StartsWith("ECU node Door is already attached to ECU Gateway", oException.Message);
 
             Assert.Single(oNodeLayer.ECUs);
         }
