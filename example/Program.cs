@@ -40,38 +40,47 @@ namespace ExampleHost
                     continue;
                 }
 
-                if (oWords[0] == "database" && oWords.Length == 4)
+                // An exception while a line is carried out is printed with the line's number; the line is
+                // skipped and the run goes on.
+                try
                 {
-                    oDatabaseService.Load(Path.Combine(oFolder, oWords[1]), new ApplicationChannel(int.Parse(oWords[2]), int.Parse(oWords[3])));
-                }
-                else if (oWords[0] == "layer" && oWords.Length == 2)
-                {
-                    string oLayerPath = Path.Combine(oFolder, oWords[1]);
-                    try
+                    if (oWords[0] == "database" && oWords.Length == 4)
                     {
-                        oNodeLayer = oApplication.LoadNodeLayer(oLayerPath, (ulong)oLayerPaths.Count + 1);
-                        oLayerPaths.Add(oLayerPath);
+                        oDatabaseService.Load(Path.Combine(oFolder, oWords[1]), new ApplicationChannel(int.Parse(oWords[2]), int.Parse(oWords[3])));
                     }
-                    catch (NodelayerLoadException oException)
+                    else if (oWords[0] == "layer" && oWords.Length == 2)
                     {
-                        Console.WriteLine(oException.Message);
+                        string oLayerPath = Path.Combine(oFolder, oWords[1]);
+                        try
+                        {
+                            oNodeLayer = oApplication.LoadNodeLayer(oLayerPath, (ulong)oLayerPaths.Count + 1);
+                            oLayerPaths.Add(oLayerPath);
+                        }
+                        catch (NodelayerLoadException oException)
+                        {
+                            Console.WriteLine(oException.Message);
+                        }
+                    }
+                    else if (oWords[0] == "network" && oWords.Length == 4)
+                    {
+                        oNodeLayer.AddNewNetwork(oWords[1], new ApplicationChannel(int.Parse(oWords[2]), int.Parse(oWords[3])));
+                    }
+                    else if (oWords[0] == "node" && oWords.Length >= 4)
+                    {
+                        oNodeLayer.Networks[oWords[1]].AddNewNode(oWords[2], oWords[3], oWords.Length == 5 ? oWords[4] : null);
+                    }
+                    else if (oWords[0] == "value" && oWords.Length == 5 && (oParameter = MakeParameter(oWords[2], oWords[3], oWords[4])) != null)
+                    {
+                        oNodeLayer.AddAsLegacyParameterOrUpdateParameterValue(oWords[1], oParameter);
+                    }
+                    else
+                    {
+                        Console.WriteLine("Line " + nLineNumber + " not understood: " + oLine);
                     }
                 }
-                else if (oWords[0] == "network" && oWords.Length == 4)
+                catch (Exception oException)
                 {
-                    oNodeLayer.AddNewNetwork(oWords[1], new ApplicationChannel(int.Parse(oWords[2]), int.Parse(oWords[3])));
-                }
-                else if (oWords[0] == "node" && oWords.Length >= 4)
-                {
-                    oNodeLayer.Networks[oWords[1]].AddNewNode(oWords[2], oWords[3], oWords.Length == 5 ? oWords[4] : null);
-                }
-                else if (oWords[0] == "value" && oWords.Length == 5 && (oParameter = MakeParameter(oWords[2], oWords[3], oWords[4])) != null)
-                {
-                    oNodeLayer.AddAsLegacyParameterOrUpdateParameterValue(oWords[1], oParameter);
-                }
-                else
-                {
-                    Console.WriteLine("Line " + nLineNumber + " not understood: " + oLine);
+                    Console.WriteLine("Line " + nLineNumber + ": " + oException.Message);
                 }
             }
 
