@@ -72,11 +72,12 @@ namespace Vector.CANoe.NodeLayer.Configuration
 
     private void RaiseDatabaseChanged(NodeLayer oNodeLayer, IEnumerable<IDatabase> oDatabases)
     {
-      if (mDatabaseChanged != null)
+      DatabaseChangedHandler oHandler = mDatabaseChanged;
+      if (oHandler != null)
       {
         // The node layer's database list is ignored; subscribers receive the databases filtered to
         // this network's application channel.
-        mDatabaseChanged(this, DBNetworks);
+        oHandler(this, DBNetworks);
       }
     }
 

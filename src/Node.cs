@@ -79,10 +79,11 @@ namespace Vector.CANoe.NodeLayer.Configuration
 
     private void RaiseDatabaseChanged(Network oNetwork, IEnumerable<IDBNetwork> oDatabases)
     {
-      if (mDatabaseChanged != null)
+      DatabaseChangedHandler oHandler = mDatabaseChanged;
+      if (oHandler != null)
       {
         // Subscribers get the node's own database entry, which may be null if no match is found.
-        mDatabaseChanged(this, DBNode);
+        oHandler(this, DBNode);
       }
     }
 

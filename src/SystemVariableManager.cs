@@ -95,8 +95,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         {
             if (this.moSystemVariableManager.UndefineNamespace(oFullyQualifiedName, mnNodeLayerSystemVariableClientHandle))
             {
-                // A plain prefix match, so "A.B" also drops names such as "A.BC.x" from the list.
-                this.moDefinedSystemVariableNames.RemoveAll(oDefinedSystemVariableName => oDefinedSystemVariableName.StartsWith(oFullyQualifiedName));
+                this.moDefinedSystemVariableNames.RemoveAll(oDefinedSystemVariableName => oDefinedSystemVariableName.StartsWith(oFullyQualifiedName + "::"));
 
                 return true;
             }

@@ -100,6 +100,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => new IntegerParameter("Integer", 0, 11, 10));
             Assert.Throws<ArgumentOutOfRangeException>(() => oParameter.Value = 11);
             Assert.Throws<InvalidOperationException>(() => new DoubleParameter("Double", 1).Value = 1);
+            Assert.Equal(1.0, ((DoubleParameter)new DoubleParameter("Double", 1).ResetToDefaultValue()).Value);
             Assert.Throws<ArgumentOutOfRangeException>(() => IntegerParameter.ParseValue(0, "11", 10));
             Assert.Equal(5, oParameter.Value);
         }
@@ -133,6 +134,19 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
             MakeTree().Traverse(oRecorder);
 
             Assert.Equal(oVisits, oRecorder.Visits);
+        }
+
+        [Fact]
+        public void RemovingTheLastParameterRemovesTheGroupsItLeavesEmpty()
+        {
+            NodeLayer oNodeLayer = new Host().LoadLayer();
+            IntegerParameter oParameter = new IntegerParameter("P", 1);
+            oNodeLayer.AddNewGroup("Outer", new Group("Inner", oParameter));
+            oNodeLayer.AddNewGroup("Kept", new IntegerParameter("Q", 2));
+
+            oNodeLayer.ParameterGroups["Outer"].ParameterGroups["Inner"].Parameters.Remove(oParameter);
+
+            Assert.Equal(new string[] { "Kept" }, oNodeLayer.ParameterGroups.Select(oGroup => oGroup.Name));
         }
 
         [Fact]
@@ -186,6 +200,17 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
             Assert.Equal(oNodeName, oNamespace.NodeName);
             Assert.Equal(oECUName, oNamespace.ECUName);
             Assert.Equal(oVariablePart, (string)oNamespace.VariablePartClone());
+        }
+
+        [Fact]
+        public void NamespaceBuiltOnAnotherLeavesTheOtherAsItIs()
+        {
+            Namespace oParent = new Namespace("G");
+
+            Namespace oChild = new Namespace(oParent, "H");
+
+            Assert.Equal("G::H", (string)oChild);
+            Assert.Equal("G", (string)oParent);
         }
     }
 }

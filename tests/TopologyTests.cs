@@ -135,8 +135,9 @@ namespace Vector.CANoe.NodeLayer.Configuration.Tests
             Assert.True(oNetwork.SystemVariableManager.UndefineVariable("Body::Load"));
             Assert.True(oNode.SystemVariableManager.DefineVariable(new SystemVariableManager.SystemVariableDefinition("Door::Open", false, 0, 0, 1)));
             Assert.True(oNode.SystemVariableManager.DefineVariable(new SystemVariableManager.SystemVariableDefinition("Door::Lock::State", false, 0, 0, 1)));
+            Assert.True(oNode.SystemVariableManager.DefineVariable(new SystemVariableManager.SystemVariableDefinition("Door::Locks::Count", false, 0, 0, 1)));
             Assert.True(oNode.SystemVariableManager.UndefineNamespace("Door::Lock"));
-            Assert.Equal(new string[] { "Door::Open" }, oNode.SystemVariableManager.DefinedSystemVariableNames);
+            Assert.Equal(new string[] { "Door::Open", "Door::Locks::Count" }, oNode.SystemVariableManager.DefinedSystemVariableNames);
             Assert.Equal(1UL, oHost.SystemVariables.Variables["Layer::Mode"]);
 
             oNetwork.mNodes.Remove(oNode);

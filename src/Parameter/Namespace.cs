@@ -45,8 +45,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         public Namespace(Namespace oNamespace)
             : this(oNamespace, (string[])null)
         {
-            // Replaces the list shared by the chained constructor with an independent copy, so the
-            // clone does not alias the source.
+            // Gives the clone its own copy of the source's list.
             moSplittedNamespaceName = new List<string>(oNamespace.moSplittedNamespaceName);
 
         }
@@ -61,8 +60,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
 
             if (oNamespace != null)
             {
-                // Shares the source's list, so elements added here also change oNamespace.
-                moSplittedNamespaceName = oNamespace.moSplittedNamespaceName;
+                moSplittedNamespaceName = new List<string>(oNamespace.moSplittedNamespaceName);
             }
             else
             {

@@ -32,19 +32,19 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         }
 
         /// <summary>
-        /// Walks up to the topmost group first, then removes this group from its collection if it
-        /// holds neither parameters nor subgroups. Parents are checked before this group is
-        /// removed, so a parent still counts this child and is not removed in the same call.
+        /// Removes this group from its collection if it holds neither parameters nor subgroups,
+        /// then walks up to the topmost group, so parents left empty are removed as well.
         /// </summary>
         internal void RemoveEmtpyGroups()
         {
-            if (ParentGroup != null)
-            {
-                ParentGroup.RemoveEmtpyGroups();
-            }
-            if (!HasParameters && !HasParameterGroups)
+            Group oParentGroup = ParentGroup;
+            if (!HasParameters && !HasParameterGroups && ParentCollection != null)
             {
                 ((Vector.CANoe.NodeLayer.Configuration.Parameter.Groups)ParentCollection).Remove(this);
+            }
+            if (oParentGroup != null)
+            {
+                oParentGroup.RemoveEmtpyGroups();
             }
         }
         
@@ -123,10 +123,9 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         }
 
         /// <summary>
-        /// Runs before the parameter is actually removed, so the owning group still counts it as
-        /// content and is not removed by this call.
+        /// Runs after the parameter is removed, so an owning group left empty is removed.
         /// </summary>
-        protected override void BeforeRemoveItem(Base oParameter)
+        protected override void AfterRemoveItemBeforeRaiseDetached(Base oParameter)
         {
             if (ParentParameterHolder is Group)
             {
@@ -464,8 +463,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
             }
             set
             {
-                // Read-only parameters reject every set, including ResetToDefaultValue, which also
-                // throws on them.
+                // Read-only parameters reject every set; ResetToDefaultValue does not set them.
                 if (ReadOnly)
                 {
                     throw new System.InvalidOperationException("Value set was called on a readonly parameter");
@@ -508,12 +506,13 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         public abstract bool IsInRange(T_ParameterValueType nValue);
 
         /// <summary>
-        /// Handlers still see a ValueChanged event here, raised while the parameter is persistent;
-        /// only afterwards is it marked default again.
+        /// A read-only parameter always holds its default and is left as it is. Otherwise handlers
+        /// still see a ValueChanged event here, raised while the parameter is persistent; only
+        /// afterwards is it marked default again.
         /// </summary>
         public override Parameter.Base ResetToDefaultValue()
         {
-            Value = Default; // sets mMakePersistent=true -> that must not happen through this function -> so set it to false afterwards
+            if (!ReadOnly) Value = Default; // sets mMakePersistent=true -> that must not happen through this function -> so set it to false afterwards
             MakePersistent = false;
             return this;
         }
