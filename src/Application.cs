@@ -272,9 +272,9 @@ namespace Vector.CANoe.NodeLayer.Configuration
       moDatabase.Dispose();
     }
 
-    internal NodeLayer AddNewNodeLayer(Assembly oAssembly, string oName, IConfiguration oConfiguaration, ulong nNodeLayerSystemVariableClientHandle)
+    internal NodeLayer AddNewNodeLayer(Assembly oAssembly, string oName, IConfiguration oConfiguration, ulong nNodeLayerSystemVariableClientHandle)
     {
-      return new NodeLayer(this, oAssembly, oName, oConfiguaration, nNodeLayerSystemVariableClientHandle);
+      return new NodeLayer(this, oAssembly, oName, oConfiguration, nNodeLayerSystemVariableClientHandle);
     }
 
     /// <summary>

@@ -143,9 +143,9 @@ namespace Vector.CANoe.NodeLayer.Configuration
       internal set
       {
         // The old title is passed to TitleChanged subscribers.
-        string oOldDisplayName = Title;
+        string oOldTitle = Title;
         moTitle = value;
-        RaiseTitleChanged(oOldDisplayName);
+        RaiseTitleChanged(oOldTitle);
       }
     }
 
@@ -329,11 +329,11 @@ namespace Vector.CANoe.NodeLayer.Configuration
       oNetwork.mNodes.Add(this);
     }
 
-    private void RaiseTitleChanged(string oOldDisplayName)
+    private void RaiseTitleChanged(string oOldTitle)
     {
       if (TitleChanged != null)
       {
-        TitleChanged(this, oOldDisplayName, Title);
+        TitleChanged(this, oOldTitle, Title);
       }
     }
 

@@ -191,13 +191,13 @@ namespace Vector.CANoe.NodeLayer.Configuration
         /// network events are wired, so ParentApplication is already resolvable once construction
         /// finishes.
         /// </summary>
-        internal NodeLayer(Application oApplication, Assembly oAssembly, string oName, IConfiguration oConfiguaration, ulong nNodeLayerSystemVariableClientHandle): base(oName, null)
+        internal NodeLayer(Application oApplication, Assembly oAssembly, string oName, IConfiguration oConfiguration, ulong nNodeLayerSystemVariableClientHandle): base(oName, null)
         {
             Util.ThrowArgumentNullExceptionIfNull(oApplication, "oApplication");
-            Util.ThrowArgumentNullExceptionIfNull(oConfiguaration, "oConfiguaration");
+            Util.ThrowArgumentNullExceptionIfNull(oConfiguration, "oConfiguration");
 
             Assembly = oAssembly;
-            mConfiguration = oConfiguaration;
+            mConfiguration = oConfiguration;
             mNetworks = new Networks(this);
             mECUs = new ECUs(this);
             oApplication.NodeLayers.Add(this);

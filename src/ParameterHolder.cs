@@ -382,15 +382,15 @@ namespace Vector.CANoe.NodeLayer.Configuration
           // Group parameters are yielded first, then this holder's own parameters.
           foreach (Parameter.Group oGroup in ParameterGroups)
           {
-            foreach(Parameter.Base oParmeter in oGroup.AllParameters)
+            foreach(Parameter.Base oParameter in oGroup.AllParameters)
             {
-              yield return oParmeter;
+              yield return oParameter;
             }
           }
 
-          foreach (Parameter.Base oParmeter in Parameters)
+          foreach (Parameter.Base oParameter in Parameters)
           {
-            yield return oParmeter;
+            yield return oParameter;
           }
         }
       }

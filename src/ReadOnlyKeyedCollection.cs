@@ -74,16 +74,16 @@ namespace Vector.CANoe.NodeLayer.Configuration
     {
       add
       {
-        if (InternalDetached == null)
+        if (mDetached == null)
         {
           this.mKeyedCollection.Detached += this.RaiseDetached;
         }
-        this.InternalDetached += value;
+        this.mDetached += value;
       }
       remove
       {
-        this.InternalDetached -= value;
-        if (InternalDetached == null)
+        this.mDetached -= value;
+        if (mDetached == null)
         {
           this.mKeyedCollection.Detached -= this.RaiseDetached;
         }
@@ -93,18 +93,18 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// <summary>
     /// Occurs after a value has been removed from the KeyedCollection
     /// </summary>
-    private event AttachedDetachedHandler InternalDetached;
+    private event AttachedDetachedHandler mDetached;
 
     /// <summary>
     /// Occurs after a value has been removed from the KeyedCollection
     /// </summary>
-    private void RaiseDetached(T_ReadOnlyKeyedCollection oKeyedCollection, T_Value oValue)
+    private void RaiseDetached(T_ReadOnlyKeyedCollection oReadOnlyKeyedCollection, T_Value oValue)
     {
       {
-        AttachedDetachedHandler handler = this.InternalDetached;
+        AttachedDetachedHandler handler = this.mDetached;
         if (handler != null)
         {
-          handler(oKeyedCollection, oValue);
+          handler(oReadOnlyKeyedCollection, oValue);
         }
       }
     }
@@ -112,7 +112,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// <summary>
     /// Same adaptation as for Attached. The wrapper is passed as the sender.
     /// </summary>
-    private void RaiseDetached(T_KeyedCollection oNetworks, T_Value oValue)
+    private void RaiseDetached(T_KeyedCollection oKeyedCollection, T_Value oValue)
     {
       this.RaiseDetached((T_ReadOnlyKeyedCollection)this, oValue);
     }

@@ -35,7 +35,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         /// Removes this group from its collection if it holds neither parameters nor subgroups,
         /// then walks up to the topmost group, so parents left empty are removed as well.
         /// </summary>
-        internal void RemoveEmtpyGroups()
+        internal void RemoveEmptyGroups()
         {
             Group oParentGroup = ParentGroup;
             if (!HasParameters && !HasParameterGroups && ParentCollection != null)
@@ -44,7 +44,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
             }
             if (oParentGroup != null)
             {
-                oParentGroup.RemoveEmtpyGroups();
+                oParentGroup.RemoveEmptyGroups();
             }
         }
         
@@ -129,7 +129,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         {
             if (ParentParameterHolder is Group)
             {
-                ((Group)ParentParameterHolder).RemoveEmtpyGroups();
+                ((Group)ParentParameterHolder).RemoveEmptyGroups();
             }
         }
 
