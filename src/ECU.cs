@@ -89,7 +89,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         // The first namespace segment is replaced with a fixed marker, so every ECU path starts
         // the same way whatever the ECU's name.
         Parameter.Namespace oNamespace = base.Namespace;
-        oNamespace[0] = "##ECU##";
+        oNamespace[0] = Parameter.Namespace.ECURoot;
 
         return oNamespace;
       }

@@ -53,7 +53,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
                 {
                     // Used when there is no parent holder, for example NodeLayers, which passes
                     // null. A new instance is built on each call.
-                    return new Namespace("##Unattached##");
+                    return new Namespace(Namespace.UnattachedRoot);
                 }
             }
         }

@@ -134,7 +134,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         // Slot 0 of the inherited namespace is overwritten so that network names cannot clash with
         // node names at the same position.
         Namespace oResult = base.Namespace;
-        oResult[0] = "##Network##";
+        oResult[0] = Namespace.NetworkRoot;
         return oResult;
       }
     }

@@ -158,7 +158,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
       {
         Namespace oResult = base.Namespace;
         // Slot 0 distinguishes node namespaces from network namespaces.
-        oResult[0] = "##Node##";
+        oResult[0] = Namespace.NodeRoot;
         return oResult;
       }
     }

@@ -115,7 +115,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
                 // Slot 0 of the namespace is replaced with a fixed marker, so parameters held
                 // directly by the node layer are addressed by that marker rather than by the
                 // layer's own name.
-                oNamespace[0] = "##NodeLayer##";
+                oNamespace[0] = Parameter.Namespace.NodeLayerRoot;
 
                 return oNamespace;
             }
