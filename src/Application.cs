@@ -130,10 +130,10 @@ namespace Vector.CANoe.NodeLayer.Configuration
     private string mConfigurationPath;
     private NodeLayers mNodeLayers;
     private ISystemVariablesManagerWritable moSystemVariablesManagerWriteable;
-    private global::Vector.CANalyzer.IFileChangeManager moFileChangeManager;
-    private global::Vector.CANalyzer.IFileSynchronization moFileSynchronization;
-    private global::Vector.CANalyzer.IWriteWindow moWriteWindow;
-    private global::Vector.CANalyzer.IUsedFiles moUsedFiles;
+    private Vector.CANalyzer.IFileChangeManager moFileChangeManager;
+    private Vector.CANalyzer.IFileSynchronization moFileSynchronization;
+    private Vector.CANalyzer.IWriteWindow moWriteWindow;
+    private Vector.CANalyzer.IUsedFiles moUsedFiles;
     private ApplicationVersion mApplicationVersion;
 
     /// <summary>
@@ -174,7 +174,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// 
     /// This file change manager is only available in a nodelayer and not in a GUI module.
     /// </summary>
-    public global::Vector.CANalyzer.IFileChangeManager FileChangeManager
+    public Vector.CANalyzer.IFileChangeManager FileChangeManager
     {
       get
       {
@@ -187,7 +187,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// 
     /// This file synchronization is only available in a nodelayer and not in a GUI module.
     /// </summary>
-    public global::Vector.CANalyzer.IFileSynchronization FileSynchronization
+    public Vector.CANalyzer.IFileSynchronization FileSynchronization
     {
       get
       {
@@ -200,7 +200,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// 
     /// This write window is only available in a nodelayer and not in a GUI module.
     /// </summary>
-    public global::Vector.CANalyzer.IWriteWindow WriteWindow
+    public Vector.CANalyzer.IWriteWindow WriteWindow
     {
       get
       {
@@ -213,7 +213,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// 
     /// This files are only available in a nodelayer and not in a GUI module.
     /// </summary>
-    public global::Vector.CANalyzer.IUsedFiles UsedFiles
+    public Vector.CANalyzer.IUsedFiles UsedFiles
     {
       get
       {
@@ -229,10 +229,10 @@ namespace Vector.CANoe.NodeLayer.Configuration
       string oConfigurationPath,
       IDatabase oDatabase,
       ISystemVariablesManagerWritable oSystemVariableManager,
-      global::Vector.CANalyzer.IFileChangeManager oFileChangeManager,
-      global::Vector.CANalyzer.IFileSynchronization oFileSynchronization,
-      global::Vector.CANalyzer.IWriteWindow oWriteWindow,
-      global::Vector.CANalyzer.IUsedFiles oUsedFiles,
+      Vector.CANalyzer.IFileChangeManager oFileChangeManager,
+      Vector.CANalyzer.IFileSynchronization oFileSynchronization,
+      Vector.CANalyzer.IWriteWindow oWriteWindow,
+      Vector.CANalyzer.IUsedFiles oUsedFiles,
       ApplicationVersion applicationVersion)
     {
       // Created first because the event accessors lock on it.

@@ -169,7 +169,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         {
             if (oValue.ParentCollection == null)
             {
-                oValue.ParentCollection = (IParentParameterHolder)ReadOnlyKeyedCollection;
+                oValue.ParentCollection = ReadOnlyKeyedCollection;
             }
         }
 

@@ -279,7 +279,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// Traverses the nodes of this network and then the stored parameter groups.
     /// </summary>
     /// <param name="oTraverser">The parameter traverser.</param>
-    public override void Traverse(Vector.CANoe.NodeLayer.Configuration.Traverser.Basic oTraverser)
+    public override void Traverse(Traverser.Basic oTraverser)
     {
       TraverseAll(Nodes, oTraverser);
       base.Traverse(oTraverser);

@@ -433,7 +433,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         {
           // A false result from BeforeSubmerge skips this child entirely and does not advance
           // Index.
-          if (!(oTraverser.BeforeSubmerge(oParameterHolder) == false))
+          if (oTraverser.BeforeSubmerge(oParameterHolder))
           {
             ++oTraverser.Depth;
             // The child's own traversal counts its siblings from 0, so the sibling position is saved

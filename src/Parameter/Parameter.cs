@@ -27,7 +27,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         {
             get
             {
-                return (Group)(ParentParameterHolder as Group);
+                return ParentParameterHolder as Group;
             }
         }
 
@@ -40,7 +40,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
             Group oParentGroup = ParentGroup;
             if (!HasParameters && !HasParameterGroups && ParentCollection != null)
             {
-                ((Vector.CANoe.NodeLayer.Configuration.Parameter.Groups)ParentCollection).Remove(this);
+                ((Groups)ParentCollection).Remove(this);
             }
             if (oParentGroup != null)
             {
@@ -564,7 +564,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         public static double ParseValue(double nMin, string oValueString, double nMax)
         {
             DoubleParameter oParameterParser = new DoubleParameter(nMin, nMax);
-            return oParameterParser.Value = double.Parse(oValueString, NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture);
+            return oParameterParser.Value = double.Parse(oValueString, NumberStyles.Float, CultureInfo.CurrentCulture);
         }
 
         /// <summary>
