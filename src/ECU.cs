@@ -141,7 +141,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// <summary>
     ///   NodeLayer containing the instance
     /// </summary>
-    public new
+    public
       NodeLayer
     ParentNodeLayer
     {
@@ -169,7 +169,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// <summary>
     ///   NodeLayer containing the instance
     /// </summary>
-    public new
+    public
       NodeLayer
     ParentNodeLayer
     {

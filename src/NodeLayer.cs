@@ -23,7 +23,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
         /// checks are independent ifs, not else-ifs, so a namespace that reports more than one kind
         /// is applied to each matching owner.
         /// </summary>
-        internal void AddAsLegacyParameterOrUpdateParameterValue(Parameter.Namespace oGroupNamespace, Parameter.Base oParameter)
+        internal new void AddAsLegacyParameterOrUpdateParameterValue(Parameter.Namespace oGroupNamespace, Parameter.Base oParameter)
         {
             if (oGroupNamespace.IsNodeLayerName)
             {
