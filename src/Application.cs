@@ -336,10 +336,9 @@ namespace Vector.CANoe.NodeLayer.Configuration
 
       if (classType != null)
       {
-        NodeLayer oNodeLayer = null;
         // The instance is created from the loaded assembly by full name. Initialize is called only
         // after the node layer exists, so it can receive it.
-        oNodeLayer = this.AddNewNodeLayer(assembly, MakeNodeLayerKey(oFilePath), (IConfiguration)assembly.CreateInstance(classType.FullName), nNodeLayerSystemVariableClientHandle);
+        NodeLayer oNodeLayer = this.AddNewNodeLayer(assembly, MakeNodeLayerKey(oFilePath), (IConfiguration)assembly.CreateInstance(classType.FullName), nNodeLayerSystemVariableClientHandle);
         oNodeLayer.ConfigurationInterface.Initialize(this, oNodeLayer);
         return oNodeLayer;
       }

@@ -48,14 +48,12 @@ namespace Vector.CANoe.NodeLayer.Configuration
 
     private void RaiseDatabaseChanged()
     {
+      // Copied to a local so an unsubscribe between the check and the call cannot cause a null
+      // call.
+      DatabaseChangedHandler handler = this.mDatabaseChanged;
+      if (handler != null)
       {
-        // Copied to a local so an unsubscribe between the check and the call cannot cause a null
-        // call.
-        DatabaseChangedHandler handler = this.mDatabaseChanged;
-        if (handler != null)
-        {
-          handler(this);
-        }
+        handler(this);
       }
     }
 

@@ -49,12 +49,10 @@ namespace Vector.CANoe.NodeLayer.Configuration
 
     private void RaiseAttached(T_ReadOnlyKeyedCollection oReadOnlyKeyedCollection, T_Value oValue)
     {
+      AttachedDetachedHandler handler = this.mAttached;
+      if (handler != null)
       {
-        AttachedDetachedHandler handler = this.mAttached;
-        if (handler != null)
-        {
-          handler(oReadOnlyKeyedCollection, oValue);
-        }
+        handler(oReadOnlyKeyedCollection, oValue);
       }
     }
 
@@ -100,12 +98,10 @@ namespace Vector.CANoe.NodeLayer.Configuration
     /// </summary>
     private void RaiseDetached(T_ReadOnlyKeyedCollection oReadOnlyKeyedCollection, T_Value oValue)
     {
+      AttachedDetachedHandler handler = this.mDetached;
+      if (handler != null)
       {
-        AttachedDetachedHandler handler = this.mDetached;
-        if (handler != null)
-        {
-          handler(oReadOnlyKeyedCollection, oValue);
-        }
+        handler(oReadOnlyKeyedCollection, oValue);
       }
     }
 

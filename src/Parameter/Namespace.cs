@@ -45,9 +45,6 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         public Namespace(Namespace oNamespace)
             : this(oNamespace, (string[])null)
         {
-            // Gives the clone its own copy of the source's list.
-            moSplittedNamespaceName = new List<string>(oNamespace.moSplittedNamespaceName);
-
         }
         public Namespace(params string[] oNamespaceElementList)
             : this((Namespace)null, oNamespaceElementList)
