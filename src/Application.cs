@@ -299,7 +299,7 @@ namespace Vector.CANoe.NodeLayer.Configuration
             {
               if (!((RequiredVersionAttribute)reqVersionAttributes[0]).Fits(mApplicationVersion))
               {
-                var aVersionAttribute = ((RequiredVersionAttribute)reqVersionAttributes[0]);
+                var aVersionAttribute = (RequiredVersionAttribute)reqVersionAttributes[0];
                 // The SP part is named in the message only when it is above zero, so version 9.0
                 // SP0 reads as "9.0".
                 if (aVersionAttribute.SP > 0)
